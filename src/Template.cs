@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Xml;
-using Logging;
+using DravaRio.Logging;
 using Dravario.Win32;
 using System.Security;
 using System.Security.Cryptography;
@@ -30,17 +30,18 @@ namespace Dravario.VOS
 
 			switch (Environment.UniqueInstance.OsLanguage)
 			{
-				case OSLANGUAGE.LANG_CN:
+				case OSLANGUAGE.CHS:
 					_Doc.Load(System.IO.Path.Combine(path,"TemplateXp_CN.xml"));					 
 					break;
-				case OSLANGUAGE.LANG_TW:
+				case OSLANGUAGE.CHT:
                     _Doc.Load(System.IO.Path.Combine(path, "TemplateXp_TW.xml"));					
 					break;
-				case OSLANGUAGE.LANG_EN:
+				case OSLANGUAGE.USENG:
                     _Doc.Load(System.IO.Path.Combine(path, "TemplateXp_EN.xml"));					
 					break;
 				// Languages with no template of their own use the English one.
-				case OSLANGUAGE.LANG_OTHER:
+				case OSLANGUAGE.JP:
+				case OSLANGUAGE.OTHER:
 					_Doc.Load(System.IO.Path.Combine(path,"TemplateXp_EN.xml"));					
 					break;
 				// For an unknown language nothing is loaded, so the document stays empty.
