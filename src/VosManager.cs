@@ -87,9 +87,7 @@ namespace Dravario.VOS
         public static Process CreateProcessVos(string VOSBin, string JunPath, string cmd,
                                                 string jobname, string desktopname)
         {
-            // This format names the junction value VosjncPath, while every other launch method
-            // here uses VosjncBin.
-            const string cmdFormat = "VosJob={0:s};VosIni={1:s};VosjncPath={2:s};VosStyle=0;UserName={3:s}";
+            const string cmdFormat = "VosJob={0:s};VosIni={1:s};VosjncBin={2:s};VosStyle=0;UserName={3:s}";
 
             string cmdVosVal = String.Format(cmdFormat, jobname, VOSBin, JunPath, System.Environment.UserName);
             System.Environment.SetEnvironmentVariable("VosVal", cmdVosVal);
@@ -142,7 +140,7 @@ namespace Dravario.VOS
                 string[] vedrivers = Directory.GetDirectories(hostFolder);
                 foreach(string tempDriver in vedrivers)
                 {
-                    string drivername = tempDriver.Substring(tempDriver.LastIndexOf('\\')+1);
+                    string drivername = Path.GetFileName(tempDriver);
                     if(drivername.ToLower() != "share")
                     {
                         log.Debug("       " + drivername + "   false");
@@ -218,7 +216,7 @@ namespace Dravario.VOS
 
                     string strShell32 = Path.Combine(sysRoot, "system32\\SHELL32.dll");
 
-                    string strVEDrive = Path.Combine("C:\\host",driver);
+                    string strVEDrive = "C:\\host\\" + driver;
                     string str = Path.Combine(ourPath, key);
                     // Entries are joined with "/" as separators, and the trailing "/" is cut off
                     // after the loop. If there are no drives both strings are empty, and the
@@ -245,7 +243,7 @@ namespace Dravario.VOS
                         Directory.CreateDirectory(absPath);
                     }
 
-                    string vedriver = Path.Combine(VEFullPath, "Host\\" + driver);
+                    string vedriver = Path.Combine(VEFullPath, "host\\" + driver);
                     string driverPut = Path.Combine(Path.GetDirectoryName(Environment.UniqueInstance.DravarioSource), "Host\\" + key);
                     Utility.ChangeDriverICON(vedriver, driverPut, strShell32, dwDriverExtra);
                 }
@@ -289,7 +287,7 @@ namespace Dravario.VOS
                 File.WriteAllText(strDravaRioJunctionPath, absPathVID, Encoding.Unicode);
                 foreach (string tempVEDriver in vedrivers)
                 {
-                    string driverName = tempVEDriver.Substring(tempVEDriver.LastIndexOf('\\')+1);
+                    string driverName = Path.GetFileName(tempVEDriver);
                     if(driverName.ToLower() != "share")
                     {
                         // Every folder in vedrivers except "share" was added to veDriver, so this
@@ -651,9 +649,7 @@ namespace Dravario.VOS
 
             string makelink = Path.Combine(stBin, "MakeLink.exe");
 
-            // This command uses ':' as its field separator, while CreateJunctionVos uses ';' for
-            // the same fields.
-            string Cmd = string.Format("\"{0:S}\" \"{1:S}\" \"{2:S}\":true:{3:S}:true",
+            string Cmd = string.Format("\"{0:S}\" \"{1:S}\" \"{2:S}\";true;{3:S};true",
                                            makelink,
                                            mklinkFile,
                                            deletePoint,
