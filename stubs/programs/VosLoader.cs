@@ -3,6 +3,7 @@
 // line it was given on this machine, and exits with the started process's id (0 when it could
 // not be started).
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 
@@ -22,7 +23,7 @@ namespace Dravario.StandIns
             return process == null ? 0 : process.Id;
         }
 
-        private static string Value(System.Collections.Generic.Dictionary<string, string> values, string key)
+        private static string Value(Dictionary<string, string> values, string key)
         {
             string value;
             return values.TryGetValue(key, out value) ? value : "(none)";
