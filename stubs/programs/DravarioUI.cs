@@ -8,7 +8,7 @@ namespace Dravario.StandIns
     {
         public static int Run(string[] args)
         {
-            Console.WriteLine("DravarioUI: started for {0} in {1}", Program.CommandLine(args, 0), Environment.CurrentDirectory);
+            Console.WriteLine("DravarioUI: started for {0} in {1}", Program.CommandLine(args), Environment.CurrentDirectory);
             return 0;
         }
     }

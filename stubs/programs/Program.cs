@@ -36,10 +36,10 @@ namespace Dravario.StandIns
             }
         }
 
-        /// <summary>The arguments given from index first on, joined into one command line again.</summary>
-        public static string CommandLine(string[] args, int first)
+        /// <summary>The arguments, joined into one command line again.</summary>
+        public static string CommandLine(string[] args)
         {
-            return string.Join(" ", args.Skip(first).Select(a => a.Contains(" ") ? "\"" + a + "\"" : a));
+            return string.Join(" ", args.Select(a => a.Contains(" ") ? "\"" + a + "\"" : a));
         }
 
         /// <summary>

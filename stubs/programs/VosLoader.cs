@@ -19,7 +19,7 @@ namespace Dravario.StandIns
             Console.WriteLine("VosLoader: job {0}, ini {1}, junctions {2}, user {3}",
                               Value(values, "VosJob"), Value(values, "VosIni"),
                               Value(values, "VosjncBin"), Value(values, "UserName"));
-            Process process = Program.Start("VosLoader", Program.CommandLine(args, 0), null);
+            Process process = Program.Start("VosLoader", Program.CommandLine(args), null);
             return process == null ? 0 : process.Id;
         }
 

@@ -6,7 +6,7 @@ namespace Dravario.StandIns
     {
         public static int Run(string[] args)
         {
-            return Program.Start("VosLocalPro", Program.CommandLine(args, 0), null) == null ? 1 : 0;
+            return Program.Start("VosLocalPro", Program.CommandLine(args), null) == null ? 1 : 0;
         }
     }
 }
