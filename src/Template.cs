@@ -80,7 +80,7 @@ namespace Dravario.VOS
 		{
 			get
 			{
-				return _Doc.ChildNodes[0];
+				return _Doc.DocumentElement;
 			}
 		}
 

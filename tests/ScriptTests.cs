@@ -30,6 +30,7 @@ namespace Dravario.VOS.Tests
             Template template = new Template("<?xml version=\"1.0\"?><vos id=\"p1\"><module name=\"FileSystem\">" +
                                              "<path id=\"p1\">first</path></module><path id=\"p1\">later</path></vos>");
 
+            Assert.Equal("vos", template.Root.Name);
             Assert.Equal("first", template.GetNodeByID("id", "p1").InnerText);
             Assert.Null(template.GetNodeByID("id", "p9"));
 
