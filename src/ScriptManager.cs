@@ -145,8 +145,8 @@ namespace Dravario.VOS
                         bool isHasKey = false;
 
                         // Deduplicates by replacement letter. Only the first source drive mapped
-                        // to a given letter is registered. Add throws ArgumentException if the
-                        // same source key comes in again with a different letter.
+                        // to a given letter is registered, and a source drive keeps the first
+                        // letter it was mapped to.
                         if (REPLACE_DISK.ContainsValue(VHD[item].ReplaceDriverLetter))
                         {
                             isHasKey = true;
@@ -160,7 +160,8 @@ namespace Dravario.VOS
                             // backslash gives a length of -2, and Substring then throws
                             // ArgumentOutOfRangeException.
                             tmpkey = tmpkey.Substring(0, tmpkey.IndexOf(@"\") - 1);
-                            REPLACE_DISK.Add(tmpkey, VHD[item].ReplaceDriverLetter);
+                            if (!REPLACE_DISK.ContainsKey(tmpkey))
+                                REPLACE_DISK.Add(tmpkey, VHD[item].ReplaceDriverLetter);
                         }
                     }
                     else
@@ -348,10 +349,8 @@ namespace Dravario.VOS
             }
 
             System.Diagnostics.Process VosMkBin = Utility.CreateProcess(exepath, string.Format(@"-INI:""{0:S}""", setup), workpath, true);
-            // Waits at most five seconds. The environment is restored afterwards even if the
-            // converter is still running, which is harmless because the child already holds its
-            // own copy.
-            VosMkBin.WaitForExit(5000);
+            // Waits for the converter to finish its output before the environment is restored.
+            VosMkBin.WaitForExit();
             VosMkBin.Close();
 
             //恢复当前用户环境
