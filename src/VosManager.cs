@@ -229,12 +229,11 @@ namespace Dravario.VOS
                     string strvolumeInfo = strVEDrive + "/" + str;
                     absPathVID = absPathVID + strvolumeInfo + "\r\n";
                     log.DebugFormat("===JunctionPath is {0}", strVEDrive);
-                    // Directory.Delete without recursion only removes an empty folder or junction,
-                    // so a folder that has contents throws here and ends the whole refresh through
-                    // the outer catch.
+                    // The drive folder is removed with its contents, such as the desktop.ini that
+                    // ChangeDriverICON wrote there on the last refresh, and made again below.
                     if (Directory.Exists(absPath))
                     {
-                        Directory.Delete(absPath);
+                        Directory.Delete(absPath, true);
                     }
 
                     if (Directory.Exists(absPath) == false)
@@ -301,7 +300,7 @@ namespace Dravario.VOS
                                 log.Debug("Delete driver " + deletePath);
                                 try
                                 {
-                                    Directory.Delete(deletePath);
+                                    Directory.Delete(deletePath, true);
                                 }
                                 catch (Exception ex)
                                 {

@@ -33,8 +33,10 @@ namespace Dravario.VOS.Tests
         {
             string host = Path.Combine(VEPath, "S", "host");
             Directory.CreateDirectory(Path.Combine(host, "share"));
+            VosManager.RefreshVEDriver(NewInfo("DravaRioTestHive"));
             Directory.CreateDirectory(Path.Combine(host, "stale"));
 
+            // The second refresh finds the drive folders holding the desktop.ini of the first.
             VosManager.RefreshVEDriver(NewInfo("DravaRioTestHive"));
 
             Assert.True(Directory.Exists(Path.Combine(host, "share")));
