@@ -613,7 +613,7 @@ namespace Dravario.VOS
             try
             {
                 DesktopManager.CreateProcess(
-                                String.Format("\"{0:S}\" {1:S}",
+                                String.Format("\"{0:S}\" \"{1:S}\"",
                                          vosloader, execFile), desktopname, System.Environment.CurrentDirectory, false, true);
 
                 System.Threading.Thread.Sleep(500);
@@ -659,7 +659,7 @@ namespace Dravario.VOS
             try
             {
                 DesktopManager.CreateProcess(
-                                String.Format("\"{0:S}\" {1:S}",
+                                String.Format("\"{0:S}\" \"{1:S}\"",
                                          vosloader, execFile), desktopname, System.Environment.CurrentDirectory, false, true);
                 System.Threading.Thread.Sleep(500);
             }
@@ -710,7 +710,7 @@ namespace Dravario.VOS
                         args,
                         workDir);
 
-            string strRunProcess = Path.Combine(DravaRioDir.GetDravaRioDir("bin"), "RunProcess.exe");
+            string strRunProcess = "\"" + Path.Combine(DravaRioDir.GetDravaRioDir("bin"), "RunProcess.exe") + "\"";
 
             System.Environment.SetEnvironmentVariable("RunProcess", CmdLine);
 
@@ -770,7 +770,7 @@ namespace Dravario.VOS
                         args,
                         workDir);
 
-            string strRunProcess = Path.Combine(DravaRioDir.GetDravaRioDir("bin"), "RunProcess.exe");
+            string strRunProcess = "\"" + Path.Combine(DravaRioDir.GetDravaRioDir("bin"), "RunProcess.exe") + "\"";
 
             System.Environment.SetEnvironmentVariable("RunProcess", CmdLine);
 
@@ -825,20 +825,20 @@ namespace Dravario.VOS
                                     cmd,
                                     workDir);
 
-            string strRunProcess = Path.Combine(DravaRioDir.GetDravaRioDir("bin"), "RunProcess.exe");                        
+            string strRunProcess = "\"" + Path.Combine(DravaRioDir.GetDravaRioDir("bin"), "RunProcess.exe") + "\"";                        
      
             System.Environment.SetEnvironmentVariable("RunProcess", CmdLine);
             int nExitCode = 0;
+            Process process = null;
             try
             {
-                Process process = CreateProcessVos(junctionPath,
+                process = CreateProcessVos(junctionPath,
                                                  fsJuctionPath,
                                                  strRunProcess,
                                                  JobName,
                                                  DesktopName);
 
                 nExitCode = process.ExitCode;
-                process.Close();
             }
             catch (Exception ex)
             {
@@ -851,6 +851,8 @@ namespace Dravario.VOS
            DesktopName);
                 nExitCode = 0;
             }
+            if (process != null)
+                process.Close();
             System.Environment.SetEnvironmentVariable("RunProcess", null); 
             return nExitCode;
         }          
@@ -882,7 +884,7 @@ namespace Dravario.VOS
 
             System.Environment.SetEnvironmentVariable("RunProcess", CmdLine);
 
-            Process process = DesktopManager.CreateProcess(vosloader + " " + execFile, DesktopName, true);                               
+            Process process = DesktopManager.CreateProcess("\"" + vosloader + "\" \"" + execFile + "\"", DesktopName, true);                               
 
             System.Environment.SetEnvironmentVariable("RunProcess", null);
 
@@ -917,7 +919,7 @@ namespace Dravario.VOS
 
             System.Environment.SetEnvironmentVariable("RunProcess", CmdLine);
 
-            Process process = DesktopManager.CreateProcess(vosloader + " " + execFile, DesktopName, true);
+            Process process = DesktopManager.CreateProcess("\"" + vosloader + "\" \"" + execFile + "\"", DesktopName, true);
 
             System.Environment.SetEnvironmentVariable("RunProcess", null);
 
@@ -955,7 +957,7 @@ namespace Dravario.VOS
 
             System.Environment.SetEnvironmentVariable("RunProcess", CmdLine);
 
-            Process process = DesktopManager.CreateProcess(vosloader + " " + execFile, DesktopName, true);
+            Process process = DesktopManager.CreateProcess("\"" + vosloader + "\" \"" + execFile + "\"", DesktopName, true);
 
             System.Environment.SetEnvironmentVariable("RunProcess", null);
 
@@ -984,13 +986,15 @@ namespace Dravario.VOS
             // new desktop otherwise. The call blocks until it exits.
             if (OldDesktopName.ToLower() == "default")
             {
-                Process process = DesktopManager.CreateProcess(vosloader + " " + Parameter, OldDesktopName, true);
+                Process process = DesktopManager.CreateProcess("\"" + vosloader + "\" " + Parameter, OldDesktopName, true);
                 process.WaitForExit();
+                process.Close();
             }
             else
             {
-                Process process = DesktopManager.CreateProcess(vosloader + " " + Parameter, NewDesktopName, true);
+                Process process = DesktopManager.CreateProcess("\"" + vosloader + "\" " + Parameter, NewDesktopName, true);
                 process.WaitForExit();
+                process.Close();
             }
         }       
         /// <summary>
@@ -1016,8 +1020,9 @@ namespace Dravario.VOS
             // close-all variants below do the same.
             string Parameter = string.Format("-FreeExitVOS {0} ",DesktopName);
             
-            Process process = DesktopManager.CreateProcess(vosloader + " " + Parameter, "Default", true);
+            Process process = DesktopManager.CreateProcess("\"" + vosloader + "\" " + Parameter, "Default", true);
             process.WaitForExit();
+            process.Close();
         }
         /// <summary>
         /// Run voscfginfo
@@ -1034,8 +1039,9 @@ namespace Dravario.VOS
 
             string Parameter = string.Format("-InitRunVOS {0} ", DesktopName);
 
-            Process process = DesktopManager.CreateProcess(vosloader + " " + Parameter, "Default", true);
+            Process process = DesktopManager.CreateProcess("\"" + vosloader + "\" " + Parameter, "Default", true);
             process.WaitForExit();
+            process.Close();
         }
         /// <summary>
         /// Run voscfginfo
@@ -1050,8 +1056,9 @@ namespace Dravario.VOS
 
             string Parameter = string.Format("-CloseDravaRio ");
 
-            Process process = DesktopManager.CreateProcess(vosloader + " " + Parameter, "Default", true);
+            Process process = DesktopManager.CreateProcess("\"" + vosloader + "\" " + Parameter, "Default", true);
             process.WaitForExit();
+            process.Close();
         }                                                                                                                          
     }
 }
