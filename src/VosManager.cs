@@ -159,7 +159,7 @@ namespace Dravario.VOS
                 foreach (string key in ico.Keys)
                 {
                     log.Debug("       " + key + "   true");
-                    int dwDriverExtra = 0;
+                    int iconIndex = 0;
                     // An unlabelled drive keeps its key as the folder name. A labelled one gets a
                     // name such as "D(Backup)", with path and separator characters stripped out of
                     // the label so it is a valid folder name that cannot be mistaken for a path.
@@ -197,16 +197,16 @@ namespace Dravario.VOS
                         // Picks the icon index passed to ChangeDriverICON, which reads it from
                         // SHELL32.dll for each drive type; other drive types keep 0.
                         case DRIVE_TYPE.DRIVE_REMOVABLE:
-                            dwDriverExtra = 7;
+                            iconIndex = 7;
                             break;
                         case DRIVE_TYPE.DRIVE_FIXED:
-                            dwDriverExtra = 8;
+                            iconIndex = 8;
                             break;
                         case DRIVE_TYPE.DRIVE_CDROM:
-                            dwDriverExtra = 11;
+                            iconIndex = 11;
                             break;
                         case DRIVE_TYPE.DRIVE_REMOTE:
-                            dwDriverExtra = 9;
+                            iconIndex = 9;
                             break;
                     }
 
@@ -217,16 +217,16 @@ namespace Dravario.VOS
                     string strShell32 = Path.Combine(sysRoot, "system32\\SHELL32.dll");
 
                     string strVEDrive = "C:\\host\\" + driver;
-                    string str = Path.Combine(ourPath, key);
+                    string strHostDrive = Path.Combine(ourPath, key);
                     // Entries are joined with "/" as separators, and the trailing "/" is cut off
                     // after the loop. If there are no drives both strings are empty, and the
                     // Substring calls throw; the outer catch then only logs this.
                     driverParameter = driverParameter + strVEDrive + "/";
-                    VIDString = VIDString + str + "/";
+                    VIDString = VIDString + strHostDrive + "/";
                     // Each line of absPathVID is written in the form
                     // "C:\host\<folder>/<ourPath>\<key>" and later read back by
                     // RestoreJunctionDirectoryInfo, which takes the part before the first "/".
-                    string strvolumeInfo = strVEDrive + "/" + str;
+                    string strvolumeInfo = strVEDrive + "/" + strHostDrive;
                     absPathVID = absPathVID + strvolumeInfo + "\r\n";
                     log.DebugFormat("===JunctionPath is {0}", strVEDrive);
                     // The drive folder is removed with its contents, such as the desktop.ini that
@@ -243,8 +243,8 @@ namespace Dravario.VOS
                     }
 
                     string vedriver = Path.Combine(VEFullPath, "host\\" + driver);
-                    string driverPut = Path.Combine(Path.GetDirectoryName(Environment.UniqueInstance.DravarioSource), "Host\\" + key);
-                    Utility.ChangeDriverICON(vedriver, driverPut, strShell32, dwDriverExtra);
+                    string hostDriver = Path.Combine(Path.GetDirectoryName(Environment.UniqueInstance.DravarioSource), "Host\\" + key);
+                    Utility.ChangeDriverICON(vedriver, hostDriver, strShell32, iconIndex);
                 }
                 // Create links
                 driverParameter = driverParameter.Substring(0, driverParameter.Length - 1);
@@ -437,7 +437,7 @@ namespace Dravario.VOS
             string stBin = DravaRioDir.GetDravaRioDir("bin");
             string stVos = DravaRioDir.GetDravaRioDir("vos");
 
-            string sysRoot = "C:\\Windows\\Explorer.exe";
+            string explorer = "C:\\Windows\\Explorer.exe";
 
             string exeService = @"C:\Windows\system32\services.exe";
 
@@ -532,7 +532,7 @@ namespace Dravario.VOS
                     string workDir = System.Environment.GetEnvironmentVariable("USERPROFILE");
 
                     int processID = DesktopManager.CreateProcessGetExitCode(String.Format("\"{0:S}\" {1:S}",
-                                                          vosloader, sysRoot), info.DesktopName, @workDir, false);
+                                                          vosloader, explorer), info.DesktopName, @workDir, false);
                     Utility.LogProcessId(processID);
 
                     cmdVosVal = "VosStyle=1";
@@ -878,13 +878,13 @@ namespace Dravario.VOS
                         ProcessName,
                         args,
                         workDir);
-            string vosloader = Path.Combine(DravaRioDir.GetDravaRioDir("vos"),"VosLocalPro.exe");
+            string vosLocalPro = Path.Combine(DravaRioDir.GetDravaRioDir("vos"),"VosLocalPro.exe");
 
             string execFile = Path.Combine(DravaRioDir.GetDravaRioDir("bin"), "RunProcess.exe");     
 
             System.Environment.SetEnvironmentVariable("RunProcess", CmdLine);
 
-            Process process = DesktopManager.CreateProcess("\"" + vosloader + "\" \"" + execFile + "\"", DesktopName, true);                               
+            Process process = DesktopManager.CreateProcess("\"" + vosLocalPro + "\" \"" + execFile + "\"", DesktopName, true);                               
 
             System.Environment.SetEnvironmentVariable("RunProcess", null);
 
@@ -913,13 +913,13 @@ namespace Dravario.VOS
                         args,
                         isHide.ToString(),
                         workDir);
-            string vosloader = Path.Combine(DravaRioDir.GetDravaRioDir("vos"), "VosLocalPro.exe");
+            string vosLocalPro = Path.Combine(DravaRioDir.GetDravaRioDir("vos"), "VosLocalPro.exe");
 
             string execFile = Path.Combine(DravaRioDir.GetDravaRioDir("bin"), "RunProcess.exe");
 
             System.Environment.SetEnvironmentVariable("RunProcess", CmdLine);
 
-            Process process = DesktopManager.CreateProcess("\"" + vosloader + "\" \"" + execFile + "\"", DesktopName, true);
+            Process process = DesktopManager.CreateProcess("\"" + vosLocalPro + "\" \"" + execFile + "\"", DesktopName, true);
 
             System.Environment.SetEnvironmentVariable("RunProcess", null);
 
@@ -951,13 +951,13 @@ namespace Dravario.VOS
                         args,
                         isHide.ToString(),
                         workDir);
-            string vosloader = Path.Combine(DravaRioDir.GetDravaRioDir("vos"), "VosLocalPro.exe");
+            string vosLocalPro = Path.Combine(DravaRioDir.GetDravaRioDir("vos"), "VosLocalPro.exe");
 
             string execFile = Path.Combine(DravaRioDir.GetDravaRioDir("bin"), "RunProcess.exe");
 
             System.Environment.SetEnvironmentVariable("RunProcess", CmdLine);
 
-            Process process = DesktopManager.CreateProcess("\"" + vosloader + "\" \"" + execFile + "\"", DesktopName, true);
+            Process process = DesktopManager.CreateProcess("\"" + vosLocalPro + "\" \"" + execFile + "\"", DesktopName, true);
 
             System.Environment.SetEnvironmentVariable("RunProcess", null);
 
@@ -977,7 +977,7 @@ namespace Dravario.VOS
                     NewDesktopName,
                     OldDesktopName);
 
-            string vosloader = Path.Combine(DravaRioDir.GetDravaRioDir("vos"), "voscfginfo.exe");
+            string voscfginfo = Path.Combine(DravaRioDir.GetDravaRioDir("vos"), "voscfginfo.exe");
 
             string Parameter = string.Format("-SwitchDesktop {0} {1}",
                             OldDesktopName,
@@ -986,13 +986,13 @@ namespace Dravario.VOS
             // new desktop otherwise. The call blocks until it exits.
             if (OldDesktopName.ToLower() == "default")
             {
-                Process process = DesktopManager.CreateProcess("\"" + vosloader + "\" " + Parameter, OldDesktopName, true);
+                Process process = DesktopManager.CreateProcess("\"" + voscfginfo + "\" " + Parameter, OldDesktopName, true);
                 process.WaitForExit();
                 process.Close();
             }
             else
             {
-                Process process = DesktopManager.CreateProcess("\"" + vosloader + "\" " + Parameter, NewDesktopName, true);
+                Process process = DesktopManager.CreateProcess("\"" + voscfginfo + "\" " + Parameter, NewDesktopName, true);
                 process.WaitForExit();
                 process.Close();
             }
@@ -1014,13 +1014,13 @@ namespace Dravario.VOS
                     DesktopName
                     );
 
-            string vosloader = Path.Combine(DravaRioDir.GetDravaRioDir("vos"), "voscfginfo.exe");
+            string voscfginfo = Path.Combine(DravaRioDir.GetDravaRioDir("vos"), "voscfginfo.exe");
 
             // Runs on the Default desktop and blocks until voscfginfo exits; the open and
             // close-all variants below do the same.
             string Parameter = string.Format("-FreeExitVOS {0} ",DesktopName);
             
-            Process process = DesktopManager.CreateProcess("\"" + vosloader + "\" " + Parameter, "Default", true);
+            Process process = DesktopManager.CreateProcess("\"" + voscfginfo + "\" " + Parameter, "Default", true);
             process.WaitForExit();
             process.Close();
         }
@@ -1035,11 +1035,11 @@ namespace Dravario.VOS
                     DesktopName
                     );
 
-            string vosloader = Path.Combine(DravaRioDir.GetDravaRioDir("vos"), "voscfginfo.exe");
+            string voscfginfo = Path.Combine(DravaRioDir.GetDravaRioDir("vos"), "voscfginfo.exe");
 
             string Parameter = string.Format("-InitRunVOS {0} ", DesktopName);
 
-            Process process = DesktopManager.CreateProcess("\"" + vosloader + "\" " + Parameter, "Default", true);
+            Process process = DesktopManager.CreateProcess("\"" + voscfginfo + "\" " + Parameter, "Default", true);
             process.WaitForExit();
             process.Close();
         }
@@ -1052,11 +1052,11 @@ namespace Dravario.VOS
             log.DebugFormat("RunVoscfginfo_CloseDravaRio()"
                     );
 
-            string vosloader = Path.Combine(DravaRioDir.GetDravaRioDir("vos"), "voscfginfo.exe");
+            string voscfginfo = Path.Combine(DravaRioDir.GetDravaRioDir("vos"), "voscfginfo.exe");
 
             string Parameter = string.Format("-CloseDravaRio ");
 
-            Process process = DesktopManager.CreateProcess("\"" + vosloader + "\" " + Parameter, "Default", true);
+            Process process = DesktopManager.CreateProcess("\"" + voscfginfo + "\" " + Parameter, "Default", true);
             process.WaitForExit();
             process.Close();
         }                                                                                                                          
