@@ -147,8 +147,6 @@ namespace Dravario.VOS
                         veDriver.Add(drivername, false);
                     }
                 }
-                Dictionary<string, Label_Info> ico = ourSystemDriver;
-
                 string driver;
                 string driverParameter = string.Empty;
                 string VIDString = string.Empty;
@@ -156,7 +154,7 @@ namespace Dravario.VOS
 
                 string ourPath = Path.GetDirectoryName(System.Environment.CurrentDirectory) + "\\host";
 
-                foreach (string key in ico.Keys)
+                foreach (string key in ourSystemDriver.Keys)
                 {
                     log.Debug("       " + key + "   true");
                     int iconIndex = 0;
@@ -330,14 +328,13 @@ namespace Dravario.VOS
         public static void RestoreJunctionDirectoryInfo(string hostPath, string strDravaRioJunctionPath, List<string> strDeleteDirectInfos)
         {
             Logger log = new Logger();
-            string strJunctionPath = strDravaRioJunctionPath;
             string strJunctionInfo = "";
             string strFolderPath = "";
-            if (!System.IO.File.Exists(strJunctionPath))
+            if (!System.IO.File.Exists(strDravaRioJunctionPath))
             {
                 return;
             }
-            StreamReader reader  = new StreamReader(strJunctionPath, Encoding.Unicode);
+            StreamReader reader  = new StreamReader(strDravaRioJunctionPath, Encoding.Unicode);
             while ((strJunctionInfo = reader.ReadLine()) != null)
             {
                 try
@@ -532,7 +529,7 @@ namespace Dravario.VOS
                     string workDir = System.Environment.GetEnvironmentVariable("USERPROFILE");
 
                     int processID = DesktopManager.CreateProcessGetExitCode(String.Format("\"{0:S}\" {1:S}",
-                                                          vosloader, explorer), info.DesktopName, @workDir, false);
+                                                          vosloader, explorer), info.DesktopName, workDir, false);
                     Utility.LogProcessId(processID);
 
                     cmdVosVal = "VosStyle=1";
@@ -551,9 +548,7 @@ namespace Dravario.VOS
                 if (IsRunUI)
                 {
 
-                    Process process = null;
-
-                    process = DesktopManager.CreateProcess(
+                    Process process = DesktopManager.CreateProcess(
                                        String.Format("\"{0:S}\" \"{1}\"",
                                                      startUI, Environment.UniqueInstance.DravarioSource), info.DesktopName, stBin, false);
 
@@ -1054,7 +1049,7 @@ namespace Dravario.VOS
 
             string voscfginfo = Path.Combine(DravaRioDir.GetDravaRioDir("vos"), "voscfginfo.exe");
 
-            string Parameter = string.Format("-CloseDravaRio ");
+            string Parameter = "-CloseDravaRio ";
 
             Process process = DesktopManager.CreateProcess("\"" + voscfginfo + "\" " + Parameter, "Default", true);
             process.WaitForExit();
