@@ -59,36 +59,36 @@ namespace Dravario.VOS
             // DriverSimulate and FileSystem, because their lookups are used without null checks.
             Template template_xml = new Template(file);
 
-            XmlNode nodeADD = template_xml.GetNodeByID("id", "p1");
-            XmlNode node1 = nodeADD.ChildNodes[0];
+            XmlNode nodeParam = template_xml.GetNodeByID("id", "p1");
+            XmlNode nodeText = nodeParam.ChildNodes[0];
             // The \??\ prefix makes this an NT object-manager path rather than a Win32 path.
-            node1.Value = @"\??\" + vos_path;
+            nodeText.Value = @"\??\" + vos_path;
 
-            nodeADD = template_xml.GetNodeByID("id", "p2");
-            node1 = nodeADD.ChildNodes[0];
-            node1.Value = @"\??\" + userVEfullpath;
+            nodeParam = template_xml.GetNodeByID("id", "p2");
+            nodeText = nodeParam.ChildNodes[0];
+            nodeText.Value = @"\??\" + userVEfullpath;
 
-            nodeADD = template_xml.GetNodeByID("id", "p3");
-            node1 = nodeADD.ChildNodes[0];
+            nodeParam = template_xml.GetNodeByID("id", "p3");
+            nodeText = nodeParam.ChildNodes[0];
             // The user hive is addressed under \REGISTRY\USER by the name the caller loaded it
             // with.
-            node1.Value = @"\REGISTRY\USER" + @"\" + userHiveName;
+            nodeText.Value = @"\REGISTRY\USER" + @"\" + userHiveName;
 
-            nodeADD = template_xml.GetNodeByID("id", "p4");
-            node1 = nodeADD.ChildNodes[0];
-            node1.Value = @"\REGISTRY\USER\syshive";
+            nodeParam = template_xml.GetNodeByID("id", "p4");
+            nodeText = nodeParam.ChildNodes[0];
+            nodeText.Value = @"\REGISTRY\USER\syshive";
 
-            nodeADD = template_xml.GetNodeByID("id", "p5");
-            node1 = nodeADD.ChildNodes[0];
-            node1.Value = @"\REGISTRY\USER\apphive";
+            nodeParam = template_xml.GetNodeByID("id", "p5");
+            nodeText = nodeParam.ChildNodes[0];
+            nodeText.Value = @"\REGISTRY\USER\apphive";
 
             XmlNode nodeDRSm = template_xml.GetNodeByID("name", "DriverSimulate");
 
-            XmlNode node2 = null;
-            XmlNode node3 = null;
-            XmlNode node4 = null;
-            XmlNode node5 = null;
-            XmlNode node6 = null;
+            XmlNode nodeDriver = null;
+            XmlNode nodeType = null;
+            XmlNode nodeSimulate = null;
+            XmlNode nodeDevPath = null;
+            XmlNode nodeHide = null;
             Dictionary<string, string> REPLACE_DISK = new Dictionary<string, string>();
             //根据 VHD 创建 DriverSimulate 节点内容
             foreach (String item in VHD.Keys)
@@ -96,8 +96,8 @@ namespace Dravario.VOS
                 // UNUSED entries produce no Simulate element at all.
                 if (VHD[item].DiskState != VirtualDiskState.UNUSED)
                 {
-                    node4 = template_xml.CreateUserElement(@"Simulate");
-                    node2 = template_xml.CreatNodeAndValue(@"Driver", item + @":");
+                    nodeSimulate = template_xml.CreateUserElement(@"Simulate");
+                    nodeDriver = template_xml.CreatNodeAndValue(@"Driver", item + @":");
                     string typevalue = null;
                     switch (VHD[item].DriverType)
                     {
@@ -117,9 +117,9 @@ namespace Dravario.VOS
                             typevalue = @"";
                             break;
                     }
-                    node3 = template_xml.CreatNodeAndValue(@"Type", typevalue);
-                    node4.AppendChild(node2);
-                    node4.AppendChild(node3);
+                    nodeType = template_xml.CreatNodeAndValue(@"Type", typevalue);
+                    nodeSimulate.AppendChild(nodeDriver);
+                    nodeSimulate.AppendChild(nodeType);
 
                     // Full-path images whose type is not listed get no DevPath. Their source drive
                     // is still recorded for replacement.
@@ -134,8 +134,8 @@ namespace Dravario.VOS
                             case VirtualImageFileType.CCDIMG:
                                 // The ImDisk unit number ties this simulated drive to the device
                                 // the image is mounted on.
-                                node5 = template_xml.CreatNodeAndValue(@"DevPath", @"\Device\ImDisk" + VHD[item].UnitNumber);
-                                node4.AppendChild(node5);
+                                nodeDevPath = template_xml.CreatNodeAndValue(@"DevPath", @"\Device\ImDisk" + VHD[item].UnitNumber);
+                                nodeSimulate.AppendChild(nodeDevPath);
                                 break;
 
                             default:
@@ -166,30 +166,29 @@ namespace Dravario.VOS
                     }
                     else
                     {
-                        node5 = template_xml.CreatNodeAndValue(@"DevPath", @"\Device\ImDisk" + VHD[item].UnitNumber);
-                        node4.AppendChild(node5);
+                        nodeDevPath = template_xml.CreatNodeAndValue(@"DevPath", @"\Device\ImDisk" + VHD[item].UnitNumber);
+                        nodeSimulate.AppendChild(nodeDevPath);
                     }
 
-                    nodeDRSm.AppendChild(node4);
+                    nodeDRSm.AppendChild(nodeSimulate);
                 }
             }
 
             //同时，将驱动器替换情况进行注册
             foreach (string item in REPLACE_DISK.Keys)
             {
-                node4 = template_xml.CreateUserElement(@"Simulate");
-                node2 = template_xml.CreatNodeAndValue(@"Driver", REPLACE_DISK[item] + @":");
-                string typevalue = @"FIXED";
-                node3 = template_xml.CreatNodeAndValue(@"Type", typevalue);
-                node5 = template_xml.CreatNodeAndValue(@"DevPath", @"\??\" + item + @":");
-                node6 = template_xml.CreatNodeAndValue(@"Hide", @"TRUE");
+                nodeSimulate = template_xml.CreateUserElement(@"Simulate");
+                nodeDriver = template_xml.CreatNodeAndValue(@"Driver", REPLACE_DISK[item] + @":");
+                nodeType = template_xml.CreatNodeAndValue(@"Type", @"FIXED");
+                nodeDevPath = template_xml.CreatNodeAndValue(@"DevPath", @"\??\" + item + @":");
+                nodeHide = template_xml.CreatNodeAndValue(@"Hide", @"TRUE");
 
-                node4.AppendChild(node2);
-                node4.AppendChild(node3);
-                node4.AppendChild(node5);
-                node4.AppendChild(node6);
+                nodeSimulate.AppendChild(nodeDriver);
+                nodeSimulate.AppendChild(nodeType);
+                nodeSimulate.AppendChild(nodeDevPath);
+                nodeSimulate.AppendChild(nodeHide);
 
-                nodeDRSm.AppendChild(node4);
+                nodeDRSm.AppendChild(nodeSimulate);
             }
 
             //根据 VHD を Vrmap ノードに情報を加える．
@@ -225,15 +224,15 @@ namespace Dravario.VOS
                         // "NULL" acts as a sentinel. If no replacement letter is found, the image
                         // path keeps its own drive letter.
                         string replace_letter = "NULL";
-                        string repace_key = VHD[dl].Path;
+                        string replace_key = VHD[dl].Path;
                         // Must derive the key exactly as the REPLACE_DISK loop does, or the lookup
                         // below misses.
-                        repace_key = repace_key.Substring(0, repace_key.IndexOf(@"\") - 1);
-                        if (REPLACE_DISK.ContainsKey(repace_key))
+                        replace_key = replace_key.Substring(0, replace_key.IndexOf(@"\") - 1);
+                        if (REPLACE_DISK.ContainsKey(replace_key))
                         {
                             try
                             {
-                                REPLACE_DISK.TryGetValue(repace_key, out replace_letter);
+                                REPLACE_DISK.TryGetValue(replace_key, out replace_letter);
                             }
                             catch (Exception e)
                             {
