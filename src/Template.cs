@@ -22,7 +22,7 @@ namespace Dravario.VOS
 
             // Major version 6 covers every 6.x release, and they all share Win7.xml. Any other
             // major version falls through to the language-specific XP templates.
-            if (System.Environment.OSVersion.Version.Major.ToString() == "6")
+            if (System.Environment.OSVersion.Version.Major == 6)
 			{
 				_Doc.Load(System.IO.Path.Combine(path, "Win7.xml"));
 				return;
@@ -343,10 +343,10 @@ namespace Dravario.VOS
 		/// it belongs.
 		/// </summary>
 		private XmlNode CreateNodeAndAttribute(string NodeName, 
-			string AttrivutesName, string AttributesValue)
+			string AttributesName, string AttributesValue)
 		{
 			XmlNode node = _Doc.CreateNode(XmlNodeType.Element,NodeName,"");
-			XmlAttribute attr = _Doc.CreateAttribute(AttrivutesName);
+			XmlAttribute attr = _Doc.CreateAttribute(AttributesName);
 			attr.Value = AttributesValue;
 			node.Attributes.Append(attr);
 
